@@ -61,13 +61,13 @@ namespace CNAS_Authorize
                 }
             }
 
-            m_rangle = new List<Machine>();
-            m_rangle.AddRange(m_machines);
+            m_range = new List<Machine>();
+            m_range.AddRange(m_machines);
 
             m_pageSize = 10;
             m_pageIndex = 1;
-            m_pageCount = m_rangle.Count / m_pageSize
-                + (m_rangle.Count % m_pageSize == 0 ? 0 : 1);
+            m_pageCount = m_range.Count / m_pageSize
+                + (m_range.Count % m_pageSize == 0 ? 0 : 1);
 
             m_page = getPageData(m_pageIndex);
             
@@ -127,7 +127,7 @@ namespace CNAS_Authorize
             if (m_machines == null)
                 return;
 
-            List<Machine> rangle = new List<Machine>();
+            List<Machine> range = new List<Machine>();
             if (!string.IsNullOrEmpty(m_filter_code)
                 || !string.IsNullOrEmpty(m_filter_factory))
             {
@@ -150,20 +150,20 @@ namespace CNAS_Authorize
                     }
                     if (rt)
                     {
-                        rangle.Add(item);
+                        range.Add(item);
                     }
                 }
             }
             else
             {
-                rangle.AddRange(m_machines);
+                range.AddRange(m_machines);
             }
 
-            m_rangle = rangle;
+            m_range = range;
 
             m_pageIndex = 1;
-            m_pageCount = m_rangle.Count / m_pageSize
-                + (m_rangle.Count % m_pageSize == 0 ? 0 : 1);
+            m_pageCount = m_range.Count / m_pageSize
+                + (m_range.Count % m_pageSize == 0 ? 0 : 1);
 
             m_page = getPageData(m_pageIndex);
         }
@@ -174,7 +174,7 @@ namespace CNAS_Authorize
             updateView();
         }
 
-        private List<Machine> m_rangle;
+        private List<Machine> m_range;
         private List<Machine> m_page;
         public List<Machine> Page
         {
@@ -188,9 +188,9 @@ namespace CNAS_Authorize
             int first = (pageIndex - 1) * m_pageSize;
 
             List<Machine> page = new List<Machine>(m_pageSize);
-            for (int i = 0; i < m_pageSize && first < m_rangle.Count; i++)
+            for (int i = 0; i < m_pageSize && first < m_range.Count; i++)
             {
-                page.Add(m_rangle[first]);
+                page.Add(m_range[first]);
                 first++;
             }
             return page;
@@ -201,7 +201,7 @@ namespace CNAS_Authorize
         public List<Machine> NextPage(out bool ok)
         {
             int last = m_pageIndex * m_pageSize;
-            if (m_rangle == null || last >= m_rangle.Count)
+            if (m_range == null || last >= m_range.Count)
             {
                 ok = false;
                 return null;
@@ -217,7 +217,7 @@ namespace CNAS_Authorize
         public List<Machine> PrevPage(out bool ok)
         {
             if (m_pageIndex == 1
-                || m_rangle == null)
+                || m_range == null)
             {
                 ok = false;
                 return null;
