@@ -247,7 +247,7 @@ namespace CNAS_Authorize
     /// </summary>
     public partial class MainWindow : Window
     {
-        MachineAuth m_machines;
+        MachineAuth m_machineAuth;
         public MainWindow()
         {
             InitializeComponent();
@@ -262,10 +262,10 @@ namespace CNAS_Authorize
         /// </summary>
         private void LoadData()
         {
-            m_machines = new MachineAuth();
-            m_machines.Load();
-            dataGrid.ItemsSource = m_machines.Page;
-            this.DataContext = m_machines;
+            m_machineAuth = new MachineAuth();
+            m_machineAuth.Load();
+            dataGrid.ItemsSource = m_machineAuth.Page;
+            this.DataContext = m_machineAuth;
         }
         /// <summary>
         /// 窗口调整事件
@@ -294,7 +294,7 @@ namespace CNAS_Authorize
         private void refreshBind()
         {
             this.DataContext = null;
-            this.DataContext = m_machines;
+            this.DataContext = m_machineAuth;
         }
         /// <summary>
         /// 上一页
@@ -302,7 +302,7 @@ namespace CNAS_Authorize
         private void PrevPage_Click(object sender, RoutedEventArgs e)
         {
             bool ok;
-            var data = m_machines.PrevPage(out ok);
+            var data = m_machineAuth.PrevPage(out ok);
             if (ok)
             {
                 dataGrid.ItemsSource = data;
@@ -315,7 +315,7 @@ namespace CNAS_Authorize
         private void NextPage_Click(object sender, RoutedEventArgs e)
         {
             bool ok;
-            var data = m_machines.NextPage(out ok);
+            var data = m_machineAuth.NextPage(out ok);
             if (ok)
             {
                 dataGrid.ItemsSource = data;
@@ -327,8 +327,8 @@ namespace CNAS_Authorize
         /// </summary>
         private void Query_Click(object sender, RoutedEventArgs e)
         {
-            m_machines.ChangeFilter(edtMachine.Text.Trim(), edtFactory.Text.Trim());
-            dataGrid.ItemsSource = m_machines.Page;
+            m_machineAuth.ChangeFilter(edtMachine.Text.Trim(), edtFactory.Text.Trim());
+            dataGrid.ItemsSource = m_machineAuth.Page;
             refreshBind();
         }
         /// <summary>
