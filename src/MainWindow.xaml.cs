@@ -355,10 +355,10 @@ namespace CNAS_Authorize
             }
             else
             {
-                StringBuilder strLog = new StringBuilder();
-                strLog.Append("insert into macaddress(MAC_ADDRESS,PLANTCODE,CREATETIME,FACILITY_STYLE) VALUES('" + EscapeSql(edtMachine.Text.Trim()) + "','" + EscapeSql(edtFactory.Text.Trim()) + "',now(),'999')");
+                StringBuilder strSql = new StringBuilder();
+                strSql.Append("insert into macaddress(MAC_ADDRESS,PLANTCODE,CREATETIME,FACILITY_STYLE) VALUES('" + EscapeSql(edtMachine.Text.Trim()) + "','" + EscapeSql(edtFactory.Text.Trim()) + "',now(),'999')");
 
-                bool ret=CnasDataOperationFact.CnasDataOperation().InsertTableData(targetDataBase, strLog.ToString());
+                bool ret=CnasDataOperationFact.CnasDataOperation().InsertTableData(targetDataBase, strSql.ToString());
                 if(ret)
                 {
                     AppLog.ServiceInfo("导入成功");
