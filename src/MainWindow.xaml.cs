@@ -133,22 +133,22 @@ namespace CNAS_Authorize
             {
                 foreach (Machine item in m_machines)
                 {
-                    bool rt = true;
+                    bool matched = true;
                     if (!string.IsNullOrEmpty(m_filter_code))
                     {
                         if (item.MachineCode.IndexOf(m_filter_code) == -1)
                         {
-                            rt = false;
+                            matched = false;
                         }
                     }
                     if (!string.IsNullOrEmpty(m_filter_factory))
                     {
                         if (item.FactoryName.IndexOf(m_filter_factory) == -1)
                         {
-                            rt = false;
+                            matched = false;
                         }
                     }
-                    if (rt)
+                    if (matched)
                     {
                         range.Add(item);
                     }
